@@ -152,9 +152,9 @@ public static partial class GuidePublic
       steps.Add(("ti-clock-hour-4", ctx.T("guestguide.guest.step.arrivalTime"), when.ToString(), done: g.ArrivalTime.Length > 0));
     }
 
-    // With complete: false, the call only reports whether an online check-in exists for this stay
+    // With mint: false, the call only reports whether an online check-in exists for this stay
     // and whether it was finished. Completing it happens in GuestCheckinAsync.
-    var (hadCheckin, checkinDone, checkinToken) = await GuideGuests.CheckinAsync(ctx, g, complete: false, ct);
+    var (hadCheckin, checkinDone, checkinToken) = await GuideGuests.CheckinAsync(ctx, g, mint: false, ct);
     var keys = new StringBuilder();
     if (unit.ObCheckin.Trim().Length > 0)
       keys.Append($"""<div class="gg-text">{GuideText.Render(unit.ObCheckin)}</div>""");
@@ -286,7 +286,7 @@ public static partial class GuidePublic
     var token = ctx.Request.R("token");
     var (g, deny) = await GuestOfAsync(ctx, token, ct);
     if (g is null) return deny!;
-    var (_, _, back) = await GuideGuests.CheckinAsync(ctx, g, complete: true, ct);
+    var (_, _, back) = await GuideGuests.CheckinAsync(ctx, g, mint: true, ct);
     // no-store and no-referrer keep this token-bearing redirect out of caches and out of the next
     // site's Referer header.
     return PluginResult.Redirect(back.Length > 0 ? back : GuideGuests.LocalPath(ctx, token, ctx.Locale))
