@@ -143,8 +143,8 @@ public static class GuidePrint
                 Qr(g, GuideText.WifiPayload(Unit.WifiName, Unit.WifiPass), x + w - wifiQr, top, wifiQr);
         }
 
-        /// <summary>A label, with its English word beside it when the card asks for that.</summary>
-        string Label(string key) => English ? Text(key) + " · " + En(key) : Text(key);
+        /// <summary>A label, with its English word beside it when the card asks for that and it differs.</summary>
+        string Label(string key) => English && En(key) != Text(key) ? Text(key) + " · " + En(key) : Text(key);
 
         /// <summary>
         /// One line of text from (x, y), shrunk until it fits the width; returns the y below it.

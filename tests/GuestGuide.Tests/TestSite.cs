@@ -107,6 +107,27 @@ public sealed class TestSite : IAsyncDisposable
     public async Task<HttpResponseMessage> PostAsync(string path, Dictionary<string, string> form) =>
         await Client.PostAsync(path, new FormUrlEncodedContent(form));
 
+    /// <summary>Imports the lodging plug-in's units: lavanda (id 1, with Wi-Fi and access) and ruzmarin (id 2).</summary>
+    public async Task ImportAsync() => Assert.Equal("applied", (string?)(await OpAsync("unit.import"))["status"]);
+
+    /// <summary>A unit's card address with its QR key, as an admin reads it.</summary>
+    public async Task<string> CardUrlAsync(string slug)
+    {
+        await SignInAsync();
+        var url = (string)(await OpAsync("unit.secrets", new JsonObject { ["slug"] = slug }, admin: true))["data"]!["card_url"]!;
+        return new Uri(url).PathAndQuery;
+    }
+
+    /// <summary>Asks for a guest link the way a booking does and returns its local path.</summary>
+    public async Task<string> GuestPathAsync(string reference, string unit = "lavanda", int arrival = 0, int departure = 5) =>
+        (string)(await EventAsync("lodging.guide_link", new JsonObject
+        {
+            ["source"] = "booking", ["unit"] = unit, ["ref"] = reference, ["name"] = "Dr. Anna Muster", ["arrival"] = Day(arrival),
+            ["departure"] = Day(departure), ["mint"] = true, ["checkin"] = true,
+        }))[0]!["path"]!;
+
+    public static string? Location(HttpResponseMessage r) => r.Headers.Location?.OriginalString;
+
     public string? Cookie(string name) => _cookies.GetCookies(new Uri("http://localhost"))[name]?.Value;
     public void ClearCookies() { foreach (Cookie c in _cookies.GetAllCookies()) c.Expired = true; }
 
