@@ -10,6 +10,9 @@ using Microsoft.AspNetCore.TestHost;
 using NorreRo.Host;
 using NorreRo.Plugin.GuestGuide;
 
+// The wrong-key count is one per process (GuideAccess), so the sites of the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GuestGuide.Tests;
 
 public sealed class TestSite : IAsyncDisposable
