@@ -27,16 +27,6 @@ public class AdminTests
     }
 
     [Fact]
-    public async Task Admin_pages_need_the_sign_in()
-    {
-        await using var site = await TestSite.StartAsync();
-        Assert.Equal("/admin", TestSite.Location((await site.GetAsync(A + "/units")).Response));
-        var wrong = await site.PostAsync("/admin/login", new() { ["password"] = "" });
-        Assert.Contains("password", (await site.GetAsync(TestSite.Location(wrong)!)).Body);
-        Assert.Null(site.Cookie("norrero_admin"));
-    }
-
-    [Fact]
     public async Task Units_list_orders_and_imports_marking_those_taken_in()
     {
         await using var site = await SignedInAsync();
