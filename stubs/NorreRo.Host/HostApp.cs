@@ -253,7 +253,9 @@ public sealed class HostApp
                 "<form method=\"post\" action=\"/admin/login\"><label>Password <input type=\"password\" name=\"password\" required></label> <button type=\"submit\">Sign in</button></form>", menu: false));
             return;
         }
-        var ctx = new PluginContext(this, Site.DefaultCulture, await RequestOf(http, new Dictionary<string, string>()), admin: true);
+        var rest = path.StartsWith(AdminBase + "/", StringComparison.Ordinal) ? path[(AdminBase.Length + 1)..] : "";
+        var match = Registry.Match(Registry.AdminPages, rest);
+        var ctx = new PluginContext(this, Site.DefaultCulture, await RequestOf(http, match?.Values ?? new Dictionary<string, string>()), admin: true);
         if (path == "/admin")
         {
             var tiles = new StringBuilder();
@@ -265,18 +267,16 @@ public sealed class HostApp
             await WriteHtml(http, 200, AdminLayout(http, "Dashboard", tiles.ToString()));
             return;
         }
-        var rest = path.Length > AdminBase.Length && path.StartsWith(AdminBase + "/", StringComparison.Ordinal) ? path[(AdminBase.Length + 1)..] : "";
         if (rest == "_settings")
         {
             await SettingsPageAsync(http, ctx, ct);
             return;
         }
-        if (Registry.Match(Registry.AdminPages, rest) is not var (page, values))
+        if (match is not var (page, _))
         {
             await WriteHtml(http, 404, AdminLayout(http, "404", "<p>Not found.</p>"));
             return;
         }
-        ctx = new PluginContext(this, Site.DefaultCulture, await RequestOf(http, values), admin: true);
         await SendAsync(http, await page.Handler(ctx, ct), locale, path, admin: true);
     }
 

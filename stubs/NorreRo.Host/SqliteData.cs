@@ -89,11 +89,11 @@ sealed class SqliteTable(SqliteData db, string name, DataTableBuilder spec) : ID
         return parts.Count == 0 ? "" : " WHERE " + string.Join(" AND ", parts);
     }
 
-    async Task<List<DataRow>> ReadAsync(DataQuery? where, long? id, CancellationToken ct)
+    async Task<List<DataRow>> ReadAsync(DataQuery where, CancellationToken ct)
     {
         await using var c = db.Open();
         await using var cmd = c.CreateCommand();
-        cmd.CommandText = $"SELECT * FROM {SqliteData.Q(name)}" + Where(cmd, id is null ? where : DataQuery.Everything.Eq("id", id.Value)) + " ORDER BY \"id\"";
+        cmd.CommandText = $"SELECT * FROM {SqliteData.Q(name)}" + Where(cmd, where) + " ORDER BY \"id\"";
         await using var r = await cmd.ExecuteReaderAsync(ct);
         var rows = new List<DataRow>();
         while (await r.ReadAsync(ct))
@@ -123,9 +123,9 @@ sealed class SqliteTable(SqliteData db, string name, DataTableBuilder spec) : ID
         foreach (var v in values) cmd.Parameters.AddWithValue("$v" + i++, Value(v));
     }
 
-    public async Task<IReadOnlyList<DataRow>> QueryAsync(DataQuery where, CancellationToken ct = default) => await ReadAsync(where, null, ct);
-    public async Task<DataRow?> GetAsync(long id, CancellationToken ct = default) => (await ReadAsync(null, id, ct)).FirstOrDefault();
-    public async Task<DataRow?> FindAsync(DataQuery where, CancellationToken ct = default) => (await ReadAsync(where, null, ct)).FirstOrDefault();
+    public async Task<IReadOnlyList<DataRow>> QueryAsync(DataQuery where, CancellationToken ct = default) => await ReadAsync(where, ct);
+    public async Task<DataRow?> GetAsync(long id, CancellationToken ct = default) => (await ReadAsync(DataQuery.Everything.Eq("id", id), ct)).FirstOrDefault();
+    public async Task<DataRow?> FindAsync(DataQuery where, CancellationToken ct = default) => (await ReadAsync(where, ct)).FirstOrDefault();
 
     public Task<long> InsertAsync(IReadOnlyDictionary<string, object?> values, CancellationToken ct = default) => ExecAsync(cmd =>
     {
