@@ -335,20 +335,7 @@ public static class GuideGuests
 
     /// <summary>Die ausgegebene Adresse: unter der eingestellten externen https-Adresse, sonst unter dem Ursprung der Site.</summary>
     public static string Url(IPluginContext ctx, string token, string locale)
-    {
-        // Trailing slashes are dropped so the joins below produce exactly one slash.
-        var ext = (ctx.Settings.Get("guestUrl") ?? "").Trim().TrimEnd('/');
-        // Only an absolute https address without a query string is used; anything else falls back
-        // to the site origin.
-        if (Uri.TryCreate(ext, UriKind.Absolute, out var u) && u.Scheme == "https" && u.Query.Length == 0)
-        {
-            // Endet die Adresse auf «/guide», steht der Sprachordner davor.
-            return ext.EndsWith("/guide", StringComparison.Ordinal)
-                ? ext[..^"/guide".Length] + GuidePublic.Prefix(ctx, locale) + "/guide/" + Segment + "/" + token
-                : ext + GuidePublic.Prefix(ctx, locale) + "/" + Segment + "/" + token;
-        }
-        return ctx.Site.Origin.TrimEnd('/') + LocalPath(ctx, token, locale);
-    }
+        => GuidePrint.GuestBase(ctx, locale) + "/" + Segment + "/" + token;
 
     /// <summary>
     /// The localized template receives first name as {0}, unit name as {1} and address as {2}.

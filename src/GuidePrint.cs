@@ -24,14 +24,15 @@ public static class GuidePrint
     public const string GuestUrlKey = "guestUrl";
 
     /// <summary>
-    /// Where the cards point: the guestUrl setting when it is an absolute https address without a
-    /// query, else the site's origin + /guide; the locale's prefix goes in front of /guide as in
-    /// GuideGuests.Url.
+    /// Where the cards and the guest links point: the guestUrl setting when it is an absolute https
+    /// address without a query, else the site's origin + /guide, in the locale's language folder.
     /// </summary>
     public static string GuestBase(IPluginContext ctx, string locale)
     {
+        // Trailing slashes are dropped so the joins below produce exactly one slash.
         var ext = (ctx.Settings.Get(GuestUrlKey) ?? "").Trim().TrimEnd('/');
         if (Uri.TryCreate(ext, UriKind.Absolute, out var u) && u.Scheme == "https" && u.Query.Length == 0)
+            // Endet die Adresse auf «/guide», steht der Sprachordner davor.
             return ext.EndsWith("/guide", StringComparison.Ordinal)
                 ? ext[..^"/guide".Length] + GuidePublic.Prefix(ctx, locale) + "/guide"
                 : ext + GuidePublic.Prefix(ctx, locale);
