@@ -61,6 +61,11 @@ public sealed class HostApp
         foreach (var job in registry.StartJobs.Concat(registry.DailyJobs)) await job(jobs, CancellationToken.None);
         app.Lifetime.ApplicationStarted.Register(() => _ = host.DailyAsync(jobs, app.Lifetime.ApplicationStopping));
 
+        // The site's uploads (the logo among them) from the uploads folder beside the program,
+        // ahead of the routing that would hand every path to the plug-in.
+        app.UseStaticFiles(new StaticFileOptions { RequestPath = "/uploads",
+            FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(Path.Combine(AppContext.BaseDirectory, "uploads")) });
+        app.UseRouting();
         app.Map("/{**path}", host.HandleAsync);
         return app;
     }

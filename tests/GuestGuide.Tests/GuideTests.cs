@@ -181,6 +181,7 @@ public class GuideTests
         await site.PostAsync("/admin/p/guestguide/_settings", new() { ["chrome"] = "app" });
         var app = (await site.GetAsync("/en/guide/lavanda")).Body;
         Assert.DoesNotContain("<header>", app);
+        Assert.Contains("<img class=\"gg-hero-logo\" src=\"/uploads/logo.svg\"", app);
         Assert.Contains("gg-langs", app);
         Assert.Contains("href=\"/hr/guide/lavanda\"", app);
     }
@@ -190,8 +191,11 @@ public class GuideTests
     {
         await using var site = await TestSite.StartAsync();
         await site.ImportAsync();
+        var card = await site.CardUrlAsync("lavanda");
+        site.ClearCookies();
+        await site.GetAsync(card);
         var body = (await site.GetAsync("/guide/lavanda")).Body;
-        Assert.Contains("data-gg-copy", body);
+        Assert.Contains("data-gg-copy=\"sunce2026\"", body);
         Assert.Contains("navigator.clipboard", body);
         Assert.Contains("[data-gg-filter]", body);
     }
