@@ -74,7 +74,11 @@ public static partial class GuidePublic
 
   public static string Prefix(IPluginContext ctx, string locale)
   {
-    try { return ctx.Site.LocalePrefix(locale); }
+    try { return PrefixCall(ctx, locale); }
     catch (MissingMethodException) { return locale == GuideView.DefaultLocale(ctx) ? "" : "/" + locale; }
   }
+
+  /// <summary>As BareCall: a missing LocalePrefix then fails inside Prefix's try.</summary>
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+  static string PrefixCall(IPluginContext ctx, string locale) => ctx.Site.LocalePrefix(locale);
 }

@@ -859,9 +859,13 @@ public static partial class GuidePublic
   static string Logo(IPluginContext ctx)
   {
     // A missing LogoUrl on the host gives an empty string, which the callers treat as no logo.
-    try { return GuideText.SafeImage(ctx.Site.LogoUrl); }
+    try { return GuideText.SafeImage(LogoCall(ctx)); }
     catch (MissingMethodException) { return ""; }
   }
+
+  /// <summary>As BareCall: a missing LogoUrl then fails inside Logo's try.</summary>
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+  static string LogoCall(IPluginContext ctx) => ctx.Site.LogoUrl;
 
   /// <summary>
   /// With nothing on either side the bar is left out entirely. With only the right side, gg-top-end
@@ -896,7 +900,7 @@ public static partial class GuidePublic
       // One alternate per site locale, each the same unit and section path under that locale's
       // prefix, built with Url like the language links.
       var alts = ctx.Site.Locales.Select(l => new KeyValuePair<string, string>(l, Url(ctx, unit, section, l))).ToList();
-      return page.WithAlternates(alts);
+      return AlternatesCall(page, alts);
     }
     catch (MissingMethodException)
     {
@@ -904,4 +908,8 @@ public static partial class GuidePublic
       return page;
     }
   }
+
+  /// <summary>As BareCall: a missing WithAlternates then fails inside WithLanguages' try.</summary>
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+  static PluginResult AlternatesCall(PluginResult page, List<KeyValuePair<string, string>> alts) => page.WithAlternates(alts);
 }

@@ -57,8 +57,15 @@ public sealed class GuideView
     {
         // Without DefaultCulture the first configured locale is used, and "de" only when no
         // locales are set.
-        try { return ctx.Site.DefaultCulture; } catch (MissingMethodException) { return ctx.Site.Locales.Count > 0 ? ctx.Site.Locales[0] : "de"; }
+        try { return DefaultCultureCall(ctx); } catch (MissingMethodException) { return ctx.Site.Locales.Count > 0 ? ctx.Site.Locales[0] : "de"; }
     }
+
+    /// <summary>
+    /// The runtime raises MissingMethodException when it compiles a method that refers to a missing
+    /// member, so the call stands in its own method to fail inside DefaultLocale's try.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static string DefaultCultureCall(IPluginContext ctx) => ctx.Site.DefaultCulture;
 
     public IEnumerable<Entry> EntriesOf(Section s, Unit? unit)
         => Entries.Where(e => e.SectionId == s.Id && (unit is null ? e.Units.Count == 0 : e.AppliesTo(unit.Id)));
