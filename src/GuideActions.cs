@@ -50,15 +50,15 @@ public static class GuideActions
     public static IEnumerable<string> EntryFieldNames => EntryFields.Keys;
 
     /// <summary>Unit columns an administration save may set, with kind and limit. "active" and "wifi_qr" are checkboxes read from their value alone. The qr_key is never set by a form.</summary>
-    private static readonly Dictionary<string, (K Kind, int Max)> UnitFields = new()
+    private static readonly Dictionary<string, (FieldKind Kind, int Max)> UnitFields = new()
     {
-        ["name"] = (K.Line, 120), ["slug"] = (K.Slug, 60), ["summary"] = (K.Line, 300),
-        ["image"] = (K.Image, 500), ["wifi_name"] = (K.Line, 100), ["wifi_pass"] = (K.Line, 100),
-        ["access"] = (K.Text, 2000), ["check_in"] = (K.Line, 40), ["check_out"] = (K.Line, 40),
-        ["checkout_notes"] = (K.Text, 3000), ["appliances"] = (K.Text, 6000),
-        ["secret_mode"] = (K.Line, 10),  // "key" or "open", validated in SaveUnitAsync
-        ["wifi_qr"] = (K.Bool, 0), ["active"] = (K.Bool, 0),
-        ["ob_travel"] = (K.Text, 3000), ["ob_checkin"] = (K.Text, 2000), ["ob_keys"] = (K.Text, 2000),
+        ["name"] = (FieldKind.Line, 120), ["slug"] = (FieldKind.Slug, 60), ["summary"] = (FieldKind.Line, 300),
+        ["image"] = (FieldKind.Image, 500), ["wifi_name"] = (FieldKind.Line, 100), ["wifi_pass"] = (FieldKind.Line, 100),
+        ["access"] = (FieldKind.Text, 2000), ["check_in"] = (FieldKind.Line, 40), ["check_out"] = (FieldKind.Line, 40),
+        ["checkout_notes"] = (FieldKind.Text, 3000), ["appliances"] = (FieldKind.Text, 6000),
+        ["secret_mode"] = (FieldKind.Line, 10),  // "key" or "open", validated in SaveUnitAsync
+        ["wifi_qr"] = (FieldKind.Bool, 0), ["active"] = (FieldKind.Bool, 0),
+        ["ob_travel"] = (FieldKind.Text, 3000), ["ob_checkin"] = (FieldKind.Text, 2000), ["ob_keys"] = (FieldKind.Text, 2000),
     };
 
     /// <summary>The unit columns that are secrets: left out of a saved state unless secrets are asked for (StateAsync).</summary>
@@ -69,11 +69,11 @@ public static class GuideActions
     /// Section columns a save may set. Slug is skipped in the save loop and resolved separately,
     /// and units is stored as an id list cleaned through GuideStore.Ids and IdList.
     /// </summary>
-    private static readonly Dictionary<string, (K Kind, int Max)> SectionFields = new()
+    private static readonly Dictionary<string, (FieldKind Kind, int Max)> SectionFields = new()
     {
-        ["title"] = (K.Line, 120), ["slug"] = (K.Slug, 60), ["intro"] = (K.Text, 1000),
-        ["body"] = (K.Text, 8000), ["icon"] = (K.Icon, 50), ["units"] = (K.Ids, 0),
-        ["active"] = (K.Bool, 0),
+        ["title"] = (FieldKind.Line, 120), ["slug"] = (FieldKind.Slug, 60), ["intro"] = (FieldKind.Text, 1000),
+        ["body"] = (FieldKind.Text, 8000), ["icon"] = (FieldKind.Icon, 50), ["units"] = (FieldKind.Ids, 0),
+        ["active"] = (FieldKind.Bool, 0),
     };
 
     /// <summary>Per-kind data fields: json key, kind, limit and whether the value is a URL.</summary>
@@ -89,20 +89,20 @@ public static class GuideActions
     /// Entry columns a save may set. section_id is not listed because SaveEntryAsync reads it
     /// separately to move an entry, and no slug is set for entries.
     /// </summary>
-    private static readonly Dictionary<string, (K Kind, int Max)> EntryFields = new()
+    private static readonly Dictionary<string, (FieldKind Kind, int Max)> EntryFields = new()
     {
-        ["name"] = (K.Line, 160), ["text"] = (K.Text, 3000), ["category"] = (K.Line, 60),
-        ["icon"] = (K.Icon, 50), ["image"] = (K.Image, 500), ["address"] = (K.Text, 300),
-        ["map_url"] = (K.Url, 1000), ["phone"] = (K.Line, 40), ["whatsapp"] = (K.Line, 40),
-        ["web_url"] = (K.Url, 1000), ["hours"] = (K.Text, 500), ["distance"] = (K.Line, 80),
-        ["discount"] = (K.Line, 120), ["units"] = (K.Ids, 0), ["active"] = (K.Bool, 0),
+        ["name"] = (FieldKind.Line, 160), ["text"] = (FieldKind.Text, 3000), ["category"] = (FieldKind.Line, 60),
+        ["icon"] = (FieldKind.Icon, 50), ["image"] = (FieldKind.Image, 500), ["address"] = (FieldKind.Text, 300),
+        ["map_url"] = (FieldKind.Url, 1000), ["phone"] = (FieldKind.Line, 40), ["whatsapp"] = (FieldKind.Line, 40),
+        ["web_url"] = (FieldKind.Url, 1000), ["hours"] = (FieldKind.Text, 500), ["distance"] = (FieldKind.Line, 80),
+        ["discount"] = (FieldKind.Line, 120), ["units"] = (FieldKind.Ids, 0), ["active"] = (FieldKind.Bool, 0),
     };
 
     /// <summary>
     /// Cleaning rule per column, switched on in Clean; Image, Icon, Bool and Ids ignore the Max
     /// limit.
     /// </summary>
-    private enum K { Line, Text, Url, Image, Icon, Bool, Ids, Slug }
+    private enum FieldKind { Line, Text, Url, Image, Icon, Bool, Ids, Slug }
 
     /// <summary>
     /// A form checkbox, nothing more. Every save action reads the value the form sends
@@ -111,15 +111,15 @@ public static class GuideActions
     public static bool On(string? v) => v is "on" or "true" or "1" or "yes" or "True";
 
     /// <summary>Cleans one raw value down to what the column holds.</summary>
-    private static object Clean(K kind, int max, string? raw) => kind switch
+    private static object Clean(FieldKind kind, int max, string? raw) => kind switch
     {
-        K.Line => GuideText.Line(raw, max),
-        K.Text => GuideText.Clip(raw, max),
-        K.Url => GuideText.Clip(raw, max) is { Length: > 0 } u ? GuideText.SafeUrl(u) : "",
-        K.Image => GuideText.SafeImage(raw),
-        K.Icon => CleanIcon(raw),
-        K.Bool => On(raw!.Trim()) ? 1L : 0L,
-        K.Ids => GuideStore.IdList(GuideStore.Ids(raw)),
+        FieldKind.Line => GuideText.Line(raw, max),
+        FieldKind.Text => GuideText.Clip(raw, max),
+        FieldKind.Url => GuideText.Clip(raw, max) is { Length: > 0 } u ? GuideText.SafeUrl(u) : "",
+        FieldKind.Image => GuideText.SafeImage(raw),
+        FieldKind.Icon => CleanIcon(raw),
+        FieldKind.Bool => On(raw!.Trim()) ? 1L : 0L,
+        FieldKind.Ids => GuideStore.IdList(GuideStore.Ids(raw)),
         _ => GuideText.Line(raw, max),
     };
 
@@ -471,12 +471,12 @@ public static class GuideActions
         var texts = new JsonObject();
         // Each inner object maps field names to strings under the same secret filter; RestoreAsync
         // reads the outer keys as locales.
-        foreach (var (field, kv) in await store.TextsOfAsync(kind, id, ct))
+        foreach (var (locale, fields) in await store.TextsOfAsync(kind, id, ct))
         {
             var o = new JsonObject();
-            foreach (var (k, s) in kv)
+            foreach (var (k, s) in fields)
                 if (kind != "unit" || secrets || !SecretFields.Contains(k)) o[k] = s;
-            texts[field] = o;
+            texts[locale] = o;
         }
         // The draft carries its kind and id, so RestoreAsync can find the row from the draft
         // alone.
@@ -487,7 +487,7 @@ public static class GuideActions
     public static async Task<bool> RestoreAsync(IPluginContext ctx, JsonObject state, CancellationToken ct)
     {
         var kind = state["kind"]?.GetValue<string>() ?? "";
-        var id = state["id"] is JsonValue idv2 && idv2.TryGetValue<long>(out var idn2) ? idn2 : 0;
+        var id = state["id"] is JsonValue idValue && idValue.TryGetValue<long>(out var n) ? n : 0;
         // A kind that GuideStore.Translatable does not list, or an id that is missing, non-numeric
         // or not positive, returns false before any write.
         if (!GuideStore.Translatable.ContainsKey(kind) || id <= 0) return false;

@@ -202,10 +202,10 @@ public static class GuideAdmin
                     // the last argument) instead of calling the importer with an empty set.
                     if (srcs.Count == 0)
                         return PluginResult.Redirect(Section + "/units", ctx.T("guestguide.admin.importNone"), true);
-                    // ImportAsync returns how many offers were added and how many were skipped.
+                    // ImportAsync returns how many units were created and how many were updated.
                     // Both counts go into the success message.
-                    var (added, skipped) = await GuideActions.ImportAsync(ctx, srcs, ct);
-                    return PluginResult.Redirect(Section + "/units", ctx.T("guestguide.admin.imported", added, skipped), false);
+                    var (created, updated) = await GuideActions.ImportAsync(ctx, srcs, ct);
+                    return PluginResult.Redirect(Section + "/units", ctx.T("guestguide.admin.imported", created, updated), false);
             }
             // Any other action, including a move with an unparsable id, ends here, so a POST to
             // this page never renders it.
@@ -521,8 +521,8 @@ public static class GuideAdmin
         // A save must name an existing unit. A wrong action, a bad id or a deleted unit falls
         // through and only renders the page.
         if (req.IsPost && req.Action == "save"
-            && long.TryParse(req.F("id"), out var oid)
-            && await store.UnitAsync(oid, ct) is { } unit)
+            && long.TryParse(req.F("id"), out var id)
+            && await store.UnitAsync(id, ct) is { } unit)
         {
             // Only the two WiFi texts and the access text are taken from the form, and only when
             // present. Name, slug and the other unit fields are never put into the map on this
@@ -1348,7 +1348,7 @@ public static class GuideAdmin
         var req = ctx.Request;
         // Same rule as Val elsewhere: the posted value on a POST when sent, otherwise the stored
         // one.
-        string val(string field, string current) => req.IsPost && req.Form.ContainsKey(field) ? req.F(field) : current;
+        string Val(string field, string current) => req.IsPost && req.Form.ContainsKey(field) ? req.F(field) : current;
         string? error = null;
         if (req.IsPost)
         {
@@ -1418,16 +1418,16 @@ public static class GuideAdmin
         // only with more than one locale; otherwise the default goes along in a hidden field.
         var form = Ui.Form(
             error is null ? null : Ui.Alert(error, UiTone.Danger),
-            Ui.Input("first_name", ctx.T("guestguide.field.firstName"), val("first_name", guest?.FirstName ?? "")) with
+            Ui.Input("first_name", ctx.T("guestguide.field.firstName"), Val("first_name", guest?.FirstName ?? "")) with
                 { MaxLength = 40, Required = true, Help = ctx.T("guestguide.field.firstNameHelp") },
-            Ui.Select("unit_id", ctx.T("guestguide.admin.unit"), val("unit_id", GuideText.I(guest?.UnitId ?? units[0].Id)),
+            Ui.Select("unit_id", ctx.T("guestguide.admin.unit"), Val("unit_id", GuideText.I(guest?.UnitId ?? units[0].Id)),
                 units.Select(u => Ui.Option(GuideText.I(u.Id), u.Name)).ToArray()),
-            Ui.Input("arrival", ctx.T("guestguide.field.arrival"), val("arrival", guest is null ? "" : GuideGuests.DayText(guest.Arrival)),
+            Ui.Input("arrival", ctx.T("guestguide.field.arrival"), Val("arrival", guest is null ? "" : GuideGuests.DayText(guest.Arrival)),
                 UiInputType.Date) with { Required = true },
-            Ui.Input("departure", ctx.T("guestguide.field.departure"), val("departure", guest is null ? "" : GuideGuests.DayText(guest.Departure)),
+            Ui.Input("departure", ctx.T("guestguide.field.departure"), Val("departure", guest is null ? "" : GuideGuests.DayText(guest.Departure)),
                 UiInputType.Date) with { Required = true },
             ctx.Site.Locales.Count > 1
-                ? Ui.Select("locale", ctx.T("guestguide.field.guestLocale"), val("locale", guest?.Locale ?? locale),
+                ? Ui.Select("locale", ctx.T("guestguide.field.guestLocale"), Val("locale", guest?.Locale ?? locale),
                     ctx.Site.Locales.Select(l => Ui.Option(l, l.ToUpperInvariant())).ToArray())
                     with { Help = ctx.T("guestguide.field.guestLocaleHelp") }
                 : Ui.Hidden("locale", locale),

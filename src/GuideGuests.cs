@@ -356,16 +356,16 @@ public static class GuideGuests
         if (payload is not JsonObject p) return null;
         // Non-string or missing values read as empty text; B is true only for an actual JSON
         // boolean true.
-        string H(string k, int max) => GuideText.Line(p[k] is JsonValue v && v.TryGetValue<string>(out var s) ? s : "", max);
+        string Str(string k, int max) => GuideText.Line(p[k] is JsonValue v && v.TryGetValue<string>(out var s) ? s : "", max);
         bool B(string k) => p[k] is JsonValue v && v.TryGetValue<bool>(out var b) && b;
 
         // Source and unit are both passed through GuideText.Slug before the unit lookup.
-        var source = GuideText.Slug(H("source", 40));
-        var unitKey = GuideText.Slug(H("unit", 80));
+        var source = GuideText.Slug(Str("source", 40));
+        var unitKey = GuideText.Slug(Str("unit", 80));
         if (unitKey.Length == 0) return null;      // ohne Einheit kein Gast, kein Link
         var unit = await UnitForAsync(ctx, source, unitKey, ct);
         if (unit is null) return null;
-        var reference = H("ref", 80);
+        var reference = Str("ref", 80);
         // References shorter than three characters are never looked up, so they cannot match an
         // existing guest.
         var existing = reference.Length < 3 ? null
@@ -378,8 +378,8 @@ public static class GuideGuests
         if (reference.Length < 3) return null;               // Prägung braucht einen Beleg
         var cols = new Dictionary<string, string>
         {
-            ["first_name"] = H("name", MaxNights), ["unit_id"] = GuideText.I(unit.Id),
-            ["arrival"] = H("arrival", 10), ["departure"] = H("departure", 10), ["locale"] = H("locale", 10),
+            ["first_name"] = Str("name", 120), ["unit_id"] = GuideText.I(unit.Id),
+            ["arrival"] = Str("arrival", 10), ["departure"] = Str("departure", 10), ["locale"] = Str("locale", 10),
         };
         // An update with an unusable name drops the field, so SaveAsync keeps the stored name
         // instead of failing.
@@ -425,15 +425,15 @@ public static class GuideGuests
         foreach (var node in await ctx.Events.CollectAsync(StayEvent, new JsonObject { ["ref"] = g.Ref }, ct))
         {
             if (node is not JsonObject o) continue;
-            string H(string k, int max) => GuideText.Line(o[k] is JsonValue v && v.TryGetValue<string>(out var s) ? s : "", max);
+            string Str(string k, int max) => GuideText.Line(o[k] is JsonValue v && v.TryGetValue<string>(out var s) ? s : "", max);
             // Any status other than "confirmed", including a missing one, returns null to mark the
             // stay as gone.
-            if (H("status", 20) != "confirmed") return null;   // nicht mehr bestätigt
+            if (Str("status", 20) != "confirmed") return null;   // nicht mehr bestätigt
             var values = new Dictionary<string, string>();
-            if (Day(H("arrival", 10)) is { } a && a != g.Arrival) values["arrival"] = DayText(a);
-            if (Day(H("departure", 10)) is { } d && d != g.Departure) values["departure"] = DayText(d);
+            if (Day(Str("arrival", 10)) is { } a && a != g.Arrival) values["arrival"] = DayText(a);
+            if (Day(Str("departure", 10)) is { } d && d != g.Departure) values["departure"] = DayText(d);
             // An unknown unit leaves the guest's unit unchanged rather than failing.
-            if (await UnitForAsync(ctx, GuideText.Slug(H("source", 40)), GuideText.Slug(H("unit", 80)), ct) is { } u
+            if (await UnitForAsync(ctx, GuideText.Slug(Str("source", 40)), GuideText.Slug(Str("unit", 80)), ct) is { } u
                 && u.Id != g.UnitId) values["unit_id"] = GuideText.I(u.Id);
             // Only changed fields are saved; if SaveAsync rejects them, the unchanged guest is
             // returned.

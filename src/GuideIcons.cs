@@ -1,6 +1,6 @@
 /*
  * The icon choices the admin forms offer, each a Tabler class and the key of its name in
- * guestguide.lang.cs. The four sets follow the groups of the icon texts there: house rules, the
+ * GuideStrings.cs. The four sets follow the groups of the icon texts there: house rules, the
  * arrival notes, the review links and the sections and places. Every class passes
  * GuideActions.CleanIcon unchanged, so a choice is stored as it is offered.
  */

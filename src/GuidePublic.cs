@@ -113,7 +113,7 @@ public static partial class GuidePublic
     if (arrival is not null)
       travel.Append(InfoBlocks(view.EntriesOf(arrival, unit).ToList()));
     if (travel.Length > 0)
-      steps.Add(("ti-car", ctx.T("guestguide.guest.step.travel"), travel.ToString(), done: today > g.Arrival));
+      steps.Add(("ti-car", ctx.T("guestguide.guest.step.travel"), travel.ToString(), Done: today > g.Arrival));
 
     // The arrival-time step appears while arrival is still ahead or today. After that it stays
     // only if a time was given, as a record of what the guest said.
@@ -149,7 +149,7 @@ public static partial class GuidePublic
       }
 
       // This step is done as soon as any arrival time is stored, whatever the date.
-      steps.Add(("ti-clock-hour-4", ctx.T("guestguide.guest.step.arrivalTime"), when.ToString(), done: g.ArrivalTime.Length > 0));
+      steps.Add(("ti-clock-hour-4", ctx.T("guestguide.guest.step.arrivalTime"), when.ToString(), Done: g.ArrivalTime.Length > 0));
     }
 
     // With mint: false, the call only reports whether an online check-in exists for this stay
@@ -170,7 +170,7 @@ public static partial class GuidePublic
     if (hadCheckin && !checkinDone)
       keys.Append($"""<span class="gg-btns">{Button(self + "/checkin", "ti-id", ctx.T("guestguide.guest.checkinNow"), external: false, primary: true)}</span>""");
     if (keys.Length > 0)
-      steps.Add(("ti-id-badge-2", ctx.T("guestguide.guest.step.checkin"), keys.ToString(), done: checkinDone));
+      steps.Add(("ti-id-badge-2", ctx.T("guestguide.guest.step.checkin"), keys.ToString(), Done: checkinDone));
 
     // The keys step exists when the host wrote key instructions or an access secret. The secret
     // itself shows only when unlocked; otherwise the dated lockedText shows in its place.
@@ -183,7 +183,7 @@ public static partial class GuidePublic
       {
         access.Append($"""<div class="gg-secret-in"><small>{GuideText.H(ctx.T("guestguide.pub.access"))}</small>{(unlocked ? $"<div class=\"gg-text\">{GuideText.Render(unit.Access)}</div>" : lockedText)}</div>""");
       }
-      steps.Add(("ti-key", ctx.T("guestguide.guest.step.keys"), access.ToString(), done: today > g.Arrival));
+      steps.Add(("ti-key", ctx.T("guestguide.guest.step.keys"), access.ToString(), Done: today > g.Arrival));
     }
     // The stay step gathers the full wifi card (with the dated lock text), the house rules inline,
     // and tiles to the rest of the guide.
@@ -208,7 +208,7 @@ public static partial class GuidePublic
       stay.Append("</nav>");
     }
     if (stay.Length > 0)
-      steps.Add(("ti-home-heart", ctx.T("guestguide.guest.step.stay"), stay.ToString(), done: today > g.Departure));
+      steps.Add(("ti-home-heart", ctx.T("guestguide.guest.step.stay"), stay.ToString(), Done: today > g.Departure));
 
     var leaving = new StringBuilder();
     if (unit.CheckOut.Length > 0)
@@ -221,7 +221,7 @@ public static partial class GuidePublic
     if (closing is not null)
       leaving.Append(SectionContent(ctx, view, closing, unit, unlocked));
     if (leaving.Length > 0)
-      steps.Add(("ti-door-exit", ctx.T("guestguide.guest.step.departure"), leaving.ToString(), done: today > g.Departure));
+      steps.Add(("ti-door-exit", ctx.T("guestguide.guest.step.departure"), leaving.ToString(), Done: today > g.Departure));
 
     // The photo class is added only when GuideText.SafeImage accepts the image, the same test that
     // decides below whether a background is written.
@@ -562,10 +562,10 @@ public static partial class GuidePublic
       case "help":
         var phone = s.Get("host_phone");
         var name = s.Get("host_name");
-        // The WhatsApp number falls back to the call number. The resulting link is held in tel,
-        // while the call link below is built from phone.
+        // The WhatsApp number falls back to the call number, while the call link below is built
+        // from phone.
         var whatsapp = s.Get("host_whatsapp").Length > 0 ? s.Get("host_whatsapp") : phone;
-        var tel = GuideText.WhatsappUrl(whatsapp);
+        var wa = GuideText.WhatsappUrl(whatsapp);
         // The section's own emergency number, or 112 when it has none.
         var emergency = s.Get("emergency").Length > 0 ? s.Get("emergency") : "112";
         sb.Append("""<div class="gg-help">""");
@@ -573,8 +573,8 @@ public static partial class GuidePublic
         // leaves that button out instead of writing a dead link.
         if (GuideText.TelUrl(phone) is { Length: > 0 } call)
           sb.Append($"""<a class="gg-big" href="{GuideText.H(call)}"><i class="ti ti-phone" aria-hidden="true"></i><span><b>{GuideText.H(name.Length > 0 ? ctx.T("guestguide.pub.callName", name) : ctx.T("guestguide.pub.callHost"))}</b><small>{GuideText.H(phone)}</small></span></a>""");
-        if (tel.Length > 0)
-          sb.Append($"""<a class="gg-big gg-big-wa" href="{GuideText.H(tel)}" target="_blank" rel="noopener"><i class="ti ti-brand-whatsapp" aria-hidden="true"></i><span><b>WhatsApp</b><small>{GuideText.H(name.Length > 0 ? ctx.T("guestguide.pub.writeName", name) : ctx.T("guestguide.pub.writeHost"))}</small></span></a>""");
+        if (wa.Length > 0)
+          sb.Append($"""<a class="gg-big gg-big-wa" href="{GuideText.H(wa)}" target="_blank" rel="noopener"><i class="ti ti-brand-whatsapp" aria-hidden="true"></i><span><b>WhatsApp</b><small>{GuideText.H(name.Length > 0 ? ctx.T("guestguide.pub.writeName", name) : ctx.T("guestguide.pub.writeHost"))}</small></span></a>""");
         if (GuideText.TelUrl(emergency) is { Length: > 0 } sos)
         {
           sb.Append($"""<a class="gg-big gg-big-sos" href="{GuideText.H(sos)}"><i class="ti ti-ambulance" aria-hidden="true"></i><span><b>{GuideText.H(ctx.T("guestguide.pub.emergency", emergency))}</b><small>{GuideText.H(ctx.T("guestguide.pub.emergencyText"))}</small></span></a>""");
