@@ -410,7 +410,7 @@ public static class GuideActions
         if (existing == null)
         {
             // A new entry needs a non-empty cleaned name.
-            if (((row.TryGetValue("name", out var n0) ? (string)n0! : "")).Length == 0)
+            if ((row.TryGetValue("name", out var n0) ? (string)n0! : "").Length == 0)
                 return new Saved(0, ctx.T("guestguide.err.nameMissing"));
             // Set after the loop, so the section comes from the checked row and not from the form.
             row["section_id"] = sec.Id;

@@ -221,7 +221,7 @@ public static class GuideAdmin
             u.Name + " " + u.Slug,
             Ui.Html($"<a href=\"{UnitUrl(u.Id)}\"><strong>{GuideText.H(u.Name)}</strong></a>"
                 + (u.Summary.Length > 0 ? "<div class=\"muted\">" + GuideText.H(u.Summary) + "</div>" : "")),
-            Ui.Text("/guide/" + u.Slug) with { Inline = true },
+            Ui.Text(GuidePublic.Root + "/" + u.Slug) with { Inline = true },
             Ui.Text(u.WifiName.Length > 0 ? u.WifiName : "—") with { Inline = true },
             u.Active ? Ui.Badge(ctx.T("guestguide.admin.on"), UiTone.Success) : Ui.Badge(ctx.T("guestguide.admin.off"), UiTone.Normal),
             Ui.Inline(
@@ -246,7 +246,7 @@ public static class GuideAdmin
         // its help text.
         var nodes = new List<UiNode>
         {
-            Ui.PageHead(buttons: [Ui.Button(ctx.T("guestguide.admin.open"), "/guide", UiButtonKind.Secondary,
+            Ui.PageHead(buttons: [Ui.Button(ctx.T("guestguide.admin.open"), GuidePublic.Root, UiButtonKind.Secondary,
                 "ti-external-link", false) with { NewTab = true }]),
             table, Ui.Muted(ctx.T("guestguide.admin.unitsHelp")),
         };
@@ -695,7 +695,7 @@ public static class GuideAdmin
             with { Action = SectionUrl(0) };
 
         return PluginResult.Page(Ui.Stack(
-            Ui.PageHead(buttons: [Ui.Button(ctx.T("guestguide.admin.open"), "/guide", UiButtonKind.Secondary,
+            Ui.PageHead(buttons: [Ui.Button(ctx.T("guestguide.admin.open"), GuidePublic.Root, UiButtonKind.Secondary,
                 "ti-external-link", false) with { NewTab = true }]),
             table, Ui.Muted(ctx.T("guestguide.admin.sectionsHelp")),
             Ui.Card(ctx.T("guestguide.admin.newSection"), [Ui.Muted(ctx.T("guestguide.admin.kindsHelp")), newForm])
@@ -948,11 +948,11 @@ public static class GuideAdmin
         var help = new List<UiNode> { Ui.Card(ctx.T("guestguide.admin.formatTitle"),
             [Ui.Muted(ctx.T("guestguide.admin.formatHelp"))]) };
         // The view button uses the slug of the first unit, in unit order, that the section is
-        // limited to, or else the literal slug info. For example, a section limited to units 4 and
+        // limited to, or else NoUnit. For example, a section limited to units 4 and
         // 9 opens under the slug of whichever of them is listed first.
         if (section is not null)
             help.Insert(0, Ui.Card([Ui.Button(ctx.T("guestguide.admin.viewSection"),
-                GuidePublic.Url(ctx, units.FirstOrDefault(u => section.Units.Contains(u.Id))?.Slug ?? "info",
+                GuidePublic.Url(ctx, units.FirstOrDefault(u => section.Units.Contains(u.Id))?.Slug ?? GuidePublic.NoUnit,
                     section.Slug, def), UiButtonKind.Secondary, "ti-external-link", false) with { NewTab = true }]));
         return PluginResult.Page(Ui.Columns(nodes, help), heading);
     }
@@ -1248,8 +1248,8 @@ public static class GuideAdmin
         // Counts only rows whose active value equals 1 as a long, the type the section toggle
         // writes.
         var store = new GuideStore(ctx.Data);
-        var units = await store.Units.CountAsync(DataQuery.Everything.Eq("active", (long)1), ct);
-        var sections = await store.Sections.CountAsync(DataQuery.Everything.Eq("active", (long)1), ct);
+        var units = await store.Units.CountAsync(DataQuery.Everything.Eq("active", 1L), ct);
+        var sections = await store.Sections.CountAsync(DataQuery.Everything.Eq("active", 1L), ct);
         // The main figure is the active units; the active sections go into the secondary text, and
         // the tile links to the unit list.
         return Ui.Stat(ctx.T("guestguide.tile"), GuideText.I(units),
@@ -1401,7 +1401,7 @@ public static class GuideAdmin
                     await GuideGuests.SetRevokedAsync(ctx.Data, guest.Id, true, ct);
                     // Removes every row in guest_keys for this guest, while the revoked guest row
                     // itself stays in place.
-                    await ctx.Data.Table("guest_keys").DeleteWhereAsync(
+                    await ctx.Data.Table(GuideGuests.TKeys).DeleteWhereAsync(
                         DataQuery.Everything.Eq("guest_id", guest.Id), ct);
                     return PluginResult.Redirect(Section + "/guests",
                         ctx.T("guestguide.admin.guestDeletedBooking", guest.FirstName));

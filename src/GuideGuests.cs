@@ -206,7 +206,7 @@ public static class GuideGuests
         // After the insert the guest's keys are sorted by id descending and all beyond the first
         // twelve are deleted, e.g. twelve old keys plus the new one leave the lowest id removed.
         foreach (var old in (await keys.QueryAsync(DataQuery.Everything.Eq("guest_id", guestId), ct))
-                 .OrderByDescending(k => k.Id).ToList().Skip(MaxKeysPerGuest))
+                 .OrderByDescending(k => k.Id).Skip(MaxKeysPerGuest))
             await keys.DeleteAsync(old.Id, ct);
         // The raw token leaves here only once; the table holds just its hash, so it cannot be
         // recovered later.

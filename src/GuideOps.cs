@@ -250,7 +250,7 @@ public static class GuideOps
         ["check_in"] = u.CheckIn, ["check_out"] = u.CheckOut, ["wifi_name"] = u.WifiName,
         ["wifi_pass_set"] = u.WifiPass.Length > 0, ["access_set"] = u.Access.Length > 0,
         ["secret_mode"] = u.SecretMode, ["wifi_qr"] = u.WifiQr, ["active"] = u.Active, ["source"] = u.Source,
-        ["url"] = "/guide/" + u.Slug,
+        ["url"] = GuidePublic.Root + "/" + u.Slug,
     };
 
     /// <summary>
@@ -468,9 +468,9 @@ public static class GuideOps
     /// </summary>
     private static async Task<Section?> FindSectionAsync(GuideStore store, JsonObject a, string key, CancellationToken ct)
     {
-        var id = GuideOps.Long(a, key);
+        var id = Long(a, key);
         if (id > 0) return await store.SectionAsync(id, ct);
-        var slug = GuideOps.Str(a, key == "id" ? "slug" : key);
+        var slug = Str(a, key == "id" ? "slug" : key);
         return slug.Length > 0 && !long.TryParse(slug, out _) ? await store.SectionBySlugAsync(GuideText.Slug(slug), ct) : null;
     }
 

@@ -266,14 +266,14 @@ public static partial class GuidePublic
 
     // The language links are built for the "g/" + token path, so switching language keeps the
     // guest on their own page.
-    var body = new StringBuilder($"<div class=\"gg gg-guest\">{TopBar(ctx, "", Languages(ctx, "g/" + token))}{hero}{quick}{plan}</div>");
+    var body = new StringBuilder($"<div class=\"gg gg-guest\">{TopBar(ctx, "", Languages(ctx, GuideGuests.Segment + "/" + token))}{hero}{quick}{plan}</div>");
     // no-referrer keeps the token in this URL from being sent as a Referer to the map, phone and
     // booking sites the page links to.
-    var page = Page(ctx, body.ToString(), ctx.T("guestguide.pub.title") + " · " + unit.Name, "g/" + token, null, referrer: "no-referrer");
+    var page = Page(ctx, body.ToString(), ctx.T("guestguide.pub.title") + " · " + unit.Name, GuideGuests.Segment + "/" + token, null, referrer: "no-referrer");
     // The cookie lives until the day after departure, counted from today and clamped to 1–30 days.
     // Two days before departure gives 2 + 1 = 3 days. A 45-day stay is capped at 30, and a day
     // already past departure still gets 1.
-    return open ? page.WithCookie("guest", token, TimeSpan.FromDays(Math.Clamp(g.Departure.DayNumber - today.DayNumber + 1, 1, 30))) : page;
+    return open ? page.WithCookie(GuideGuests.Cookie, token, TimeSpan.FromDays(Math.Clamp(g.Departure.DayNumber - today.DayNumber + 1, 1, 30))) : page;
   }
 
   /// <summary>

@@ -37,7 +37,7 @@ public sealed class GuideView
     /// <summary>Only a well-formed token from an unblocked request is looked up. A valid link is then followed to its current stay.</summary>
     private static async Task<GuestLink?> GuestAsync(IPluginContext ctx, CancellationToken ct)
     {
-        var raw = ctx.Request.Cookie("guest");
+        var raw = ctx.Request.Cookie(GuideGuests.Cookie);
         // The token's shape and the block check are tested before any data lookup, so a malformed
         // cookie or a blocked request never reaches the store.
         if (!GuideGuests.LooksLikeToken(raw) || GuideAccess.Blocked(ctx)) return null;
