@@ -264,7 +264,7 @@ public static class GuideActions
     }
 
     /// <summary>
-    /// Saves a group. id 0 creates one of the given kind, otherwise the stored kind
+    /// Saves a section. id 0 creates one of the given kind, otherwise the stored kind
     /// counts. The data fields belong to the kind; the preset is stored as a slug.
     /// </summary>
     public static async Task<Saved> SaveSectionAsync(
@@ -345,7 +345,7 @@ public static class GuideActions
         return new Saved(existing.Id, null);
     }
 
-    /// <summary>Deletes a group with its entries and texts.</summary>
+    /// <summary>Deletes a section with its entries and texts.</summary>
     public static async Task DeleteSectionAsync(IPluginContext ctx, long id, CancellationToken ct)
     {
         var store = new GuideStore(ctx.Data);
@@ -423,7 +423,7 @@ public static class GuideActions
 
         // As with units, the name is checked only when it reached the row.
         if (row.TryGetValue("name", out var n1) && (string)n1! == "") return new Saved(0, ctx.T("guestguide.err.nameMissing"));
-        // Moving an entry between groups: the target must exist and allow entries.
+        // Moving an entry between sections: the target must exist and allow entries.
         long toId = 0;
         // A move is attempted only when section_id parses as a number different from the current
         // section; an unparsable or unchanged value means no move.

@@ -138,7 +138,7 @@ public sealed class GuideStore(IPluginData data)
             .Index("section_id"));
 
         // The translation table holds text only. Every machine value is stored once,
-        // in the base world.
+        // in the base language.
         b.Table(TTexts, t => t
             .Text("kind", true, false, "")
             .Int("item_id", true, "0")
@@ -379,9 +379,9 @@ public sealed class GuideStore(IPluginData data)
     }
 }
 
-/// <summary>Translation lookups, loaded once per generation.</summary>
+/// <summary>Translation lookups, loaded once per request.</summary>
 /// <remarks>
-/// Keyed by node; an absent pair falls through to the base world. Blank
+/// Keyed by node; an absent pair falls through to the base language. Blank
 /// translations are ignored.
 /// </remarks>
 public sealed class GuideTexts
@@ -461,6 +461,6 @@ public sealed class GuideTexts
         Discount = Get("entry", e.Id, locale, "discount", e.Discount),
     };
 
-    /// <summary>A lookup over nothing, for the base world which needs none.</summary>
+    /// <summary>A lookup over nothing, for the base language, which needs none.</summary>
     public static readonly GuideTexts None = new([]);
 }
