@@ -644,7 +644,7 @@ public static class GuideAdmin
                     // gets 0 and an inactive one gets 1. That is the same type TileAsync uses when
                     // it counts active rows.
                     await store.Sections.UpdateAsync(s.Id,
-                        new Dictionary<string, object> { ["active"] = (long)(s.Active ? 0 : 1) }, ct);
+                        new Dictionary<string, object> { ["active"] = s.Active ? 0L : 1L }, ct);
                     break;
             }
             // Every handled action redirects back to the list.

@@ -281,8 +281,8 @@ public static class GuideOps
         // The lookup comes first, so a missing unit fails before any translation work.
         if (await FindUnitAsync(store, a, ct) is not { } u) return Failed("Diese Unterkunft gibt es nicht.");
         var (texts, locale) = await TextsAsync(ctx, a, ct);
-        var json = UnitJson(texts.For(u, locale));
         var shown = texts.For(u, locale);
+        var json = UnitJson(shown);
         // The long texts are added only in this read view, not in the list.
         json["checkout_notes"] = shown.CheckoutNotes;
         json["appliances"] = shown.Appliances;
